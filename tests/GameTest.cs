@@ -29,6 +29,26 @@ public abstract class GameTest
         return gameObject.AddComponent<T>();
     }
 
+    /// <summary>
+    /// Makes the object an item that the patches leave alone: tagged so, or with a persistent pickup listener for no tag.
+    /// </summary>
+    protected static T AsKeptItem<T>(T component, string tag) where T : Component
+    {
+        Item_Object item = component.gameObject.AddComponent<Item_Object>();
+        if (tag == null)
+        {
+            item.pickupEvent.persistentListeners = 1;
+        }
+        else
+        {
+            item.itemData.tags.Add(tag);
+        }
+
+        return component;
+    }
+
+    protected static readonly string[] keptTags = { "flashlight", "required", "crafting", null };
+
     protected static void Step(int steps = 1)
     {
         for (int step = 0; step < steps; step++)
