@@ -10,6 +10,11 @@ namespace Climbmageddon;
 public class Patches
 {
     /// <summary>
+    /// The trash spawner timers that have already been sped up.
+    /// </summary>
+    private static HashSet<UT_RandomTimer> spedUpTrashSpawners = new HashSet<UT_RandomTimer>();
+
+    /// <summary>
     /// Lower the bounce threshold and make loose rigidbodies bouncy.
     /// </summary>
     [HarmonyPatch(typeof(CL_Initializer), nameof(CL_Initializer.Awake))]
@@ -101,7 +106,8 @@ public class Patches
         
         foreach (UT_RandomTimer trashSpawner in Resources.FindObjectsOfTypeAll<UT_RandomTimer>())
         {
-            if (trashSpawner.transform.name.StartsWith("HAZ_TrashSpawner"))
+            // Adding to the set guards a repeated Awake against dividing the same timer again.
+            if (trashSpawner.transform.name.StartsWith("HAZ_TrashSpawner") && spedUpTrashSpawners.Add(trashSpawner))
             {
                 // Dividing both bounds by 5 makes trash spawn five times as often, so a 10–20 s
                 // interval becomes 2–4 s.

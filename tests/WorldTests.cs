@@ -87,6 +87,7 @@ public class WorldTests : GameTest
         }
 
         Add<CL_Initializer>();
+        Add<CL_Initializer>();
 
         Assert.Equal((2.0f, 4.0f), (trash.randomMin, trash.randomMax));
         Assert.Equal((10.0f, 20.0f), (other.randomMin, other.randomMax));
