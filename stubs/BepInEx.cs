@@ -1,7 +1,6 @@
 // Stand-in for the BepInEx loader, which can't run here: the plug-in attribute, base class and plugins folder.
 using System;
 using System.Reflection;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using UnityEngine;
 
@@ -26,8 +25,6 @@ public class BaseUnityPlugin : MonoBehaviour
     }
 
     protected ManualLogSource Logger { get; }
-
-    public ConfigFile Config { get; } = new ConfigFile();
 }
 
 public static class Paths
